@@ -8,7 +8,7 @@ using Xunit;
 namespace CCBrokerWebApi.Tests
 {
   // The PSP stand-in on a loopback port with key "key", and the API, whose vault points demo/LA/prod and demo/CC/test at it with that key
-  // and demo/CC/prod at it with a wrong one.
+  // and demo/CC/prod at it with a wrong one; the API's own key for the route form is "api-key".
   public class Services : IDisposable
   {
     public readonly WebApplicationFactory<Psp.Program> Provider = new WebApplicationFactory<Psp.Program>().WithWebHostBuilder(builder => builder.UseSetting("ApiKey", "key"));
@@ -24,6 +24,7 @@ namespace CCBrokerWebApi.Tests
         Environment.SetEnvironmentVariable($"VAULT_PSP_DEMO_{account}_URL", Provider.ClientOptions.BaseAddress.ToString());
         Environment.SetEnvironmentVariable($"VAULT_PSP_DEMO_{account}_APIKEY", key);
       }
+      Environment.SetEnvironmentVariable("VAULT_CCBROKER_APIKEY", "api-key");
       Client = Api.CreateClient();
     }
 
@@ -92,7 +93,7 @@ namespace CCBrokerWebApi.Tests
     [Fact]
     public Task RouteEndpointsCreateAPaymentAndFindItPaid()
     {
-      return CreatePayThenFind("CreatePaymentLink/demo/LA/T1/R1/9.95/EUR", "GetPaymentInfo/demo/LA/R1", "GetTransactionInfo/demo/LA/", "any");
+      return CreatePayThenFind("CreatePaymentLink/demo/LA/T1/R1/9.95/EUR", "GetPaymentInfo/demo/LA/R1", "GetTransactionInfo/demo/LA/", "api-key");
     }
 
     [Theory]
@@ -100,6 +101,7 @@ namespace CCBrokerWebApi.Tests
     [InlineData("CreatePayment?paymentServiceProvider=demo&dataset=LA&amount=0&terminal=T1&currency=EUR&systemID=BC&testprod=prod", null, 400)]
     [InlineData("CreatePaymentLink/demo/XX/T1/R2/9.95/EUR", "any", 400)]
     [InlineData("GetTransactionInfo/demo/LA/abc", null, 401)]
+    [InlineData("GetPaymentInfo/demo/LA/R1", "wrong", 401)]
     public async Task InvalidRequestsAreRefused(string path, string apiKey, int status)
     {
       Assert.Equal(status, (int)(await Send(path, apiKey)).StatusCode);

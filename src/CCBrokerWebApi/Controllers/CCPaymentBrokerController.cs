@@ -89,9 +89,9 @@ namespace CCBrokerWebApi.Controllers
         return BadRequest("Please provide an order number in url parameter: orderno");
       }
 
-      if (string.IsNullOrEmpty(ApiKey))
+      if (string.IsNullOrEmpty(ApiKey) || ApiKey != SecretsConnector.GetSecret("ccbroker/apikey"))
       {
-        return Unauthorized("No authentication provided.");
+        return Unauthorized("No valid authentication provided.");
       }
       bool Istest = false;
       PaymentBroker pb = new PaymentBroker();
@@ -117,9 +117,9 @@ namespace CCBrokerWebApi.Controllers
 
 
 
-      if (string.IsNullOrEmpty(ApiKey))
+      if (string.IsNullOrEmpty(ApiKey) || ApiKey != SecretsConnector.GetSecret("ccbroker/apikey"))
       {
-        return Unauthorized("No authentication provided.");
+        return Unauthorized("No valid authentication provided.");
       }
       bool Istest = false;
       PaymentBroker pb = new PaymentBroker();
@@ -145,9 +145,9 @@ namespace CCBrokerWebApi.Controllers
 
 
 
-      if (string.IsNullOrEmpty(ApiKey))
+      if (string.IsNullOrEmpty(ApiKey) || ApiKey != SecretsConnector.GetSecret("ccbroker/apikey"))
       {
-        return Unauthorized("No authentication provided.");
+        return Unauthorized("No valid authentication provided.");
       }
       bool Istest = false;
       PaymentBroker pb = new PaymentBroker();
