@@ -93,9 +93,9 @@ namespace CCBrokerWebApi.Controllers
       {
         return Unauthorized("No valid authentication provided.");
       }
-      bool Istest = false;
+      bool IsTest = false;
       PaymentBroker pb = new PaymentBroker();
-      PaymentBrokerStatus p = pb.CreatePayment(provider, company, amount, terminal, currency, "BC", Istest, orderno);
+      PaymentBrokerStatus p = pb.CreatePayment(provider, company, amount, terminal, currency, "BC", IsTest, orderno);
       return Ok(p);
     }
 
@@ -121,9 +121,9 @@ namespace CCBrokerWebApi.Controllers
       {
         return Unauthorized("No valid authentication provided.");
       }
-      bool Istest = false;
+      bool IsTest = false;
       PaymentBroker pb = new PaymentBroker();
-      PaymentBrokerStatus p = pb.GetPaymentInfo(provider, company, "bc", Istest, Orderno);
+      PaymentBrokerStatus p = pb.GetPaymentInfo(provider, company, "bc", IsTest, Orderno);
       return Ok(p);
     }
 
@@ -149,9 +149,9 @@ namespace CCBrokerWebApi.Controllers
       {
         return Unauthorized("No valid authentication provided.");
       }
-      bool Istest = false;
+      bool IsTest = false;
       PaymentBroker pb = new PaymentBroker();
-      PaymentBrokerStatus p = pb.GetTransactionInfo(provider, company, transactionId, "BC", Istest, "Unknown");
+      PaymentBrokerStatus p = pb.GetTransactionInfo(provider, company, transactionId, "BC", IsTest, "Unknown");
       return Ok(p);
     }
 
